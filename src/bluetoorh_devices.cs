@@ -1,0 +1,49 @@
+using Plugin.BLE;
+using Plugin.BLE.Abstractions.Contracts;
+using System.Text;
+using System.Text.Json;
+
+namespace DalriRio
+{
+    internal static class bluetoorh_devices
+    {
+        internal static IBluetoothLE? _BluetoothLe;
+        internal static IAdapter? _adapter;
+        internal static IDevice? device = null;
+
+        internal static IService? service;
+        internal static ICharacteristic? BTreader;
+        internal static ICharacteristic? BTwriter;
+
+        internal static Encoding enc = Encoding.UTF8;
+        internal static bool Auth = false;
+
+        internal static string bleName = "";
+        internal static string blePin = "";
+        internal static string CamIP = "";
+
+        /// <summary>
+        /// Sends one JSON command and reads back one reply. Returns null when the read status is
+        /// non-zero. Values are deserialized as object, so each one arrives as a JsonElement.
+        /// </summary>
+        internal static async Task<Dictionary<string, object>?> Query(Dictionary<string, object> dict, int wait_time = 100)
+        {
+            Dictionary<string, object>? result = null;
+            string s_dict = JsonSerializer.Serialize(dict);
+            byte[] msg = enc.GetBytes(s_dict);
+            await BTwriter.WriteAsync(msg);
+            // Gives the camera wait_time milliseconds to prepare its reply before reading. This
+            // blocks the calling thread for that time.
+            Thread.Sleep(wait_time);
+            byte[]? bytes = null;
+            var res = await BTreader.ReadAsync();
+            bytes = res.Item1;
+            if (res.Item2 == 0)
+            {
+                string v = enc.GetString(bytes);
+                result = JsonSerializer.Deserialize<Dictionary<string, object>>(v);
+            }
+            return result;
+        }
+    }
+}
