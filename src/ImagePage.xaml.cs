@@ -1,3 +1,5 @@
+using Lang = DalriRio.Resources.Lang;
+
 namespace DalriRio;
 
 public partial class ImagePage : ContentPage
@@ -14,7 +16,7 @@ public partial class ImagePage : ContentPage
             // CamIP is used directly as the URL, so it must hold an address the WebView can load.
             wvCamera.Source = bluetoorh_devices.CamIP;
         }
-        catch (Exception ex) { await DisplayAlert(Resources.Lang.AppResource.Error, ex.Message, "OK"); }
+        catch (Exception ex) { await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
 
     private async void btnBack_Clicked(object sender, EventArgs e)
@@ -24,6 +26,6 @@ public partial class ImagePage : ContentPage
             // This only closes the page if it was pushed modally.
             await Navigation.PopModalAsync();
         }
-        catch (Exception ex) { await DisplayAlert(Resources.Lang.AppResource.Error, ex.Message, "OK"); }
+        catch (Exception ex) { await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
 }

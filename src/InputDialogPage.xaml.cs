@@ -1,3 +1,5 @@
+using Lang = DalriRio.Resources.Lang;
+
 namespace DalriRio;
 
 public partial class InputDialogPage : ContentPage
@@ -11,7 +13,7 @@ public partial class InputDialogPage : ContentPage
             // the catch and shows the alert.
             Title = bluetoorh_devices.device.Name;
         }
-        catch (Exception ex) { DisplayAlert(Resources.Lang.AppResource.Error, ex.Message, "OK"); }
+        catch (Exception ex) { DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
 
     /// <summary>
@@ -38,12 +40,12 @@ public partial class InputDialogPage : ContentPage
                 bluetoorh_devices.Auth = true;
             }
             if (!bluetoorh_devices.Auth)
-                await DisplayAlert(Resources.Lang.AppResource.Error, Resources.Lang.AppResource.AuthErr, "OK");
+                await DisplayAlert(Lang.AppResource.Error, Lang.AppResource.AuthErr, "OK");
             // The page closes after both success and failure, so callers must check Auth.
             await Navigation.PopModalAsync();
         }
         catch (Exception ex) {
-            await DisplayAlert(Resources.Lang.AppResource.Error, ex.Message, "OK");
+            await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK");
         }
         finally
         {
@@ -58,6 +60,6 @@ public partial class InputDialogPage : ContentPage
         {
             await this.Navigation.PopModalAsync();
         }
-        catch (Exception ex) { await DisplayAlert(Resources.Lang.AppResource.Error, ex.Message, "OK"); }
+        catch (Exception ex) { await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
 }

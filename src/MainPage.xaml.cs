@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using DalriRio.Resources;
+using Lang = DalriRio.Resources.Lang;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;

@@ -22,6 +22,12 @@ namespace DalriRio
         internal static string blePin = "";
         internal static string CamIP = "";
 
+        // bd_const names the characteristics from the camera's side: it receives on RX (the
+        // app's writer) and sends on TX (the app's reader).
+        internal static string guid_service = bd_const.SERVICE_UUID;
+        internal static string guid_reader = bd_const.CHARACTERISTIC_UUID_TX;
+        internal static string guid_writer = bd_const.CHARACTERISTIC_UUID_RX;
+
         /// <summary>
         /// Sends one JSON command and reads back one reply. Returns null when the read status is
         /// non-zero. Values are deserialized as object, so each one arrives as a JsonElement.
