@@ -23,7 +23,7 @@ public class Phone
     public void Start()
     {
         DispatcherProvider.SetCurrent(loop);
-        SynchronizationContext.SetSynchronizationContext(loop);
+        loop.Enter();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new FontSizes());
         var mauiApp = MauiProgram.CreateMauiApp();
         var context = new MauiContext(new PhoneServices(mauiApp.Services, (page, args) =>
@@ -66,6 +66,7 @@ public class Phone
     public bool Answer()
     {
         if (!alerts.TryDequeue(out var alert)) return false;
+        loop.Enter();
         alert.SetResult(true);
         loop.RunFor(TimeSpan.Zero);
         return true;
@@ -77,6 +78,7 @@ public class Phone
     bool Act<T>(T? view, Action<T> act) where T : class
     {
         if (view == null || Alert != null) return false;
+        loop.Enter();
         act(view);
         loop.RunFor(TimeSpan.Zero);
         return true;
@@ -117,11 +119,20 @@ public class Phone
         return screen.ToString();
     }
 
-    /// <summary>The main thread: a queue that RunFor works through; the sync context posts to it.</summary>
+    /// <summary>
+    /// The main thread: the thread that drives the phone, and a queue that RunFor works through;
+    /// the sync context posts to it.
+    /// </summary>
     class MainLoop : SynchronizationContext, IDispatcher, IDispatcherProvider
     {
         readonly BlockingCollection<Action> queue = new();
-        readonly Thread thread = Thread.CurrentThread;
+        Thread thread = Thread.CurrentThread;
+
+        public void Enter()
+        {
+            thread = Thread.CurrentThread;
+            SetSynchronizationContext(this);
+        }
 
         public bool IsDispatchRequired => Thread.CurrentThread != thread;
         public bool Dispatch(Action action) { queue.Add(action); return true; }
@@ -137,6 +148,7 @@ public class Phone
         /// <summary>Runs what is queued, and what arrives, until the time is up.</summary>
         public void RunFor(TimeSpan time)
         {
+            Enter();
             var end = DateTime.UtcNow + time;
             do
             {
