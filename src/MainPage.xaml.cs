@@ -73,7 +73,11 @@ public partial class MainPage : ContentPage
                 }
                 btnRefresh_Clicked(null, null);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                BLE_ScanTimeoutElapsed(null, null);
+                await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK");
+            }
         }
         catch (Exception ex)
         {
@@ -113,7 +117,7 @@ public partial class MainPage : ContentPage
 
 	}
 
-	private void btnRefresh_Clicked(object sender, EventArgs e)
+	private async void btnRefresh_Clicked(object sender, EventArgs e)
 	{
         try
         {
@@ -124,11 +128,13 @@ public partial class MainPage : ContentPage
 			grid_ai.IsVisible = true;
 			btnCancel.IsVisible = false;
 			aiWait.IsRunning = true;
-			bluetoorh_devices._adapter.StartScanningForDevicesAsync();
+			await bluetoorh_devices._adapter.StartScanningForDevicesAsync();
 		}
         catch (Exception ex)
         {
-			DisplayAlert(Lang.AppResource.Error, ex.Message, "OK");
+			// A scan that fails never times out, so the list and Refresh are shown here.
+			BLE_ScanTimeoutElapsed(null, null);
+			await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK");
         }
     }
 
@@ -210,8 +216,9 @@ public partial class MainPage : ContentPage
 			// A fresh source for each stage; a Cancel press only reaches the stage that is
 			// running.
 			cancellationToken = new CancellationTokenSource();
-			bluetoorh_devices._adapter.ConnectToKnownDeviceAsync(bluetoorh_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationToken.Token).Wait();
-			// The connect call can return without a connection, so the state is checked after it.
+			bluetoorh_devices.device = bluetoorh_devices._adapter.ConnectToKnownDeviceAsync(bluetoorh_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationToken.Token).Result;
+			// The connect call can return without a connection, so the state of the device it
+			// returns is checked after it.
 			if (bluetoorh_devices.device.State == DeviceState.Disconnected) throw new Exception(Lang.AppResource.ConnectErr);
 
 			cancellationToken.Token.ThrowIfCancellationRequested();

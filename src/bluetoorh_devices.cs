@@ -38,9 +38,9 @@ namespace DalriRio
             string s_dict = JsonSerializer.Serialize(dict);
             byte[] msg = enc.GetBytes(s_dict);
             await BTwriter.WriteAsync(msg);
-            // Gives the camera wait_time milliseconds to prepare its reply before reading. This
-            // blocks the calling thread for that time.
-            Thread.Sleep(wait_time);
+            // Gives the camera wait_time milliseconds to prepare its reply before reading,
+            // without blocking the calling thread.
+            await Task.Delay(wait_time);
             byte[]? bytes = null;
             var res = await BTreader.ReadAsync();
             bytes = res.Item1;

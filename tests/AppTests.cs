@@ -46,11 +46,11 @@ public class AppTests
         Assert.True(WaitFor(() => phone.TopPage is InputDialogPage), Screen);
         phone.Type(1, pin);
         phone.Tap("OK");
-        Assert.True(WaitFor(() => phone.TopPage is SettingsPage || phone.Alert != null), Screen);
+        Assert.True(WaitFor(() => phone.TopPage is SettingsPage && Screen.Contains("cam_sz") || phone.Alert != null), Screen);
     }
 
     static JsonElement CameraHolds(string key) =>
-        (JsonElement)bluetoorh_devices.Query(new() { { bd_const.KEY_METHOD, bd_const.MT_GET } }).Result![key];
+        (JsonElement)Task.Run(() => bluetoorh_devices.Query(new() { { bd_const.KEY_METHOD, bd_const.MT_GET } })).Result![key];
 
     [Fact]
     public void ScanListsEachCameraAndRefreshScansAgain()
@@ -61,6 +61,20 @@ public class AppTests
         Assert.True(phone.Tap(Lang.Refresh));
         Assert.Contains(Lang.Searching, Screen);
         Assert.DoesNotContain("EMCam-", Screen);
+        Assert.True(WaitFor(Listed), Screen);
+        Assert.Equal(listed, Screen);
+
+        // A scan that fails to start shows why, and Refresh scans again.
+        Environment.SetEnvironmentVariable("BLE_OFF", "1");
+        try
+        {
+            phone.Tap(Lang.Refresh);
+            Assert.True(WaitFor(() => phone.Alert != null), Screen);
+            Assert.Equal((Lang.Error, "Bluetooth is off."), (phone.Alert!.Title, phone.Alert.Message));
+        }
+        finally { Environment.SetEnvironmentVariable("BLE_OFF", null); }
+        phone.Answer();
+        Assert.True(phone.Tap(Lang.Refresh), Screen);
         Assert.True(WaitFor(Listed), Screen);
         Assert.Equal(listed, Screen);
     }
@@ -85,6 +99,7 @@ public class AppTests
         phone.Pick(1);
         Assert.True(WaitFor(() => phone.TopPage is InputDialogPage), Screen);
         Assert.Equal("EMCam-Entrance", phone.TopPage.Title);
+        Assert.Equal(DeviceState.Connected, bluetoorh_devices.device!.State);
     }
 
     [Fact]
@@ -115,6 +130,7 @@ public class AppTests
         phone.Type(5, "home");
         phone.Type(7, "8");
         Assert.True(phone.Tap(Lang.Save));
+        phone.RunFor(0.5);
         Assert.Null(phone.Alert);
         Assert.Equal(JsonValueKind.Number, CameraHolds(bd_const.KEY_CAM_SZ).ValueKind);
         Assert.Equal("8", CameraHolds(bd_const.KEY_CAM_SZ).GetRawText());

@@ -27,9 +27,13 @@ namespace Plugin.BLE
         public event EventHandler<DeviceEventArgs>? DeviceDiscovered;
         public event EventHandler? ScanTimeoutElapsed;
 
-        /// <summary>Reports each camera in range from the radio's thread, then times out.</summary>
+        /// <summary>
+        /// Reports each camera in range from the radio's thread, then times out. While the
+        /// environment variable BLE_OFF is set, the radio is off and the scan fails.
+        /// </summary>
         public Task StartScanningForDevicesAsync() => Task.Run(async () =>
         {
+            if (Environment.GetEnvironmentVariable("BLE_OFF") != null) throw new InvalidOperationException("Bluetooth is off.");
             foreach (var camera in cameras)
                 DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = camera });
             await Task.Delay(ScanTimeout);
@@ -37,23 +41,24 @@ namespace Plugin.BLE
         });
 
         /// <summary>
-        /// Takes the camera's connect_ms; a cancel during it leaves the camera Disconnected and
-        /// throws. A camera that is not connectable stays Disconnected.
+        /// Hands back a new device for the link, as a phone's radio does; the scanned one stays
+        /// Disconnected. The link takes the camera's connect_ms; a cancel during it leaves the link
+        /// Disconnected and throws. A camera that is not connectable stays Disconnected.
         /// </summary>
         public async Task<IDevice> ConnectToKnownDeviceAsync(Guid deviceGuid, ConnectParameters connectParameters = default, CancellationToken cancellationToken = default)
         {
-            var camera = cameras.FirstOrDefault(c => c.Id == deviceGuid)
-                ?? throw new DeviceConnectionException(deviceGuid, "no device in range has this id");
-            camera.State = DeviceState.Connecting;
+            var link = (cameras.FirstOrDefault(c => c.Id == deviceGuid)
+                ?? throw new DeviceConnectionException(deviceGuid, "no device in range has this id")).Link();
+            link.State = DeviceState.Connecting;
             try
             {
-                await Task.Delay(camera.ConnectMs, cancellationToken);
+                await Task.Delay(link.ConnectMs, cancellationToken);
             }
             finally
             {
-                camera.State = camera.Connectable && !cancellationToken.IsCancellationRequested ? DeviceState.Connected : DeviceState.Disconnected;
+                link.State = link.Connectable && !cancellationToken.IsCancellationRequested ? DeviceState.Connected : DeviceState.Disconnected;
             }
-            return camera;
+            return link;
         }
 
         public Task DisconnectDeviceAsync(IDevice device)

@@ -40,6 +40,9 @@ namespace Plugin.BLE
             return JsonNode.Parse(File.ReadAllText(path))!.AsArray().Select(c => new Camera(c!.AsObject())).ToList();
         }
 
+        /// <summary>A new device over the same camera and settings.</summary>
+        internal Camera Link() => (Camera)MemberwiseClone();
+
         public Task<IService?> GetServiceAsync(Guid id, CancellationToken cancellationToken = default) =>
             Task.FromResult<IService?>(id == ServiceUuid ? this : null);
 
