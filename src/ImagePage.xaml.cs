@@ -14,7 +14,7 @@ public partial class ImagePage : ContentPage
         {
             base.OnAppearing();
             // CamIP is used directly as the URL, so it must hold an address the WebView can load.
-            wvCamera.Source = bluetoorh_devices.CamIP;
+            wvCamera.Source = bluetooth_devices.CamIP;
         }
         catch (Exception ex) { await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }

@@ -11,7 +11,7 @@ public partial class InputDialogPage : ContentPage
             InitializeComponent();
             // The device must already be set before this page is built. A null device ends up in
             // the catch and shows the alert.
-            Title = bluetoorh_devices.device.Name;
+            Title = bluetooth_devices.device.Name;
         }
         catch (Exception ex) { DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
@@ -27,19 +27,19 @@ public partial class InputDialogPage : ContentPage
             // restores it even on error.
             grid_ai.IsVisible = true;
             slMain.IsVisible = false;
-            var dict = await bluetoorh_devices.Query(new Dictionary<string, object>
+            var dict = await bluetooth_devices.Query(new Dictionary<string, object>
             {{ bd_const.KEY_METHOD,bd_const.MT_AUTH},{bd_const.KEY_PIN,InputEntry.Text} });
             // The result is a JsonElement. ToString on a JSON string gives its raw text, so it
             // compares equal to "ok".
             if (dict != null && dict.ContainsKey(bd_const.KEY_RESULT) &&
                 dict[bd_const.KEY_RESULT].ToString() == bd_const.RSP_OK)
             {
-                bluetoorh_devices.blePin= InputEntry.Text;
+                bluetooth_devices.blePin= InputEntry.Text;
                 // Auth is never cleared here, so a later failed attempt leaves an earlier success
                 // in place.
-                bluetoorh_devices.Auth = true;
+                bluetooth_devices.Auth = true;
             }
-            if (!bluetoorh_devices.Auth)
+            if (!bluetooth_devices.Auth)
                 await DisplayAlert(Lang.AppResource.Error, Lang.AppResource.AuthErr, "OK");
             // The page closes after both success and failure, so callers must check Auth.
             await Navigation.PopModalAsync();

@@ -27,14 +27,14 @@ public partial class MainPage : ContentPage
 			InitializeComponent();
 			btList = new ObservableCollection<BTDevice>();
 
-			bluetoorh_devices._BluetoothLe = CrossBluetoothLE.Current;
-			bluetoorh_devices._adapter = bluetoorh_devices._BluetoothLe.Adapter;
+			bluetooth_devices._BluetoothLe = CrossBluetoothLE.Current;
+			bluetooth_devices._adapter = bluetooth_devices._BluetoothLe.Adapter;
 			// Milliseconds; each scan ends after five seconds and raises ScanTimeoutElapsed, which
 			// is what reveals the list.
-			bluetoorh_devices._adapter.ScanTimeout = 5000;
+			bluetooth_devices._adapter.ScanTimeout = 5000;
 
-			bluetoorh_devices._adapter.DeviceDiscovered += BLE_DeviceDiscoverd;
-			bluetoorh_devices._adapter.ScanTimeoutElapsed += BLE_ScanTimeoutElapsed;
+			bluetooth_devices._adapter.DeviceDiscovered += BLE_DeviceDiscoverd;
+			bluetooth_devices._adapter.ScanTimeoutElapsed += BLE_ScanTimeoutElapsed;
 		}
 		catch (Exception ex)
 		{
@@ -51,7 +51,7 @@ public partial class MainPage : ContentPage
             if (AuthInput)
             {
                 AuthInput = false;
-                if (bluetoorh_devices.Auth)
+                if (bluetooth_devices.Auth)
                 {
                     await Navigation.PushModalAsync(new SettingsPage());
                     return;
@@ -66,10 +66,10 @@ public partial class MainPage : ContentPage
                 aiWait.IsRunning = true;
                 // Any device still held from an earlier visit is disconnected and cleared before a
                 // new scan starts.
-                if (bluetoorh_devices.device != null)
+                if (bluetooth_devices.device != null)
                 {
-                    await bluetoorh_devices._adapter.DisconnectDeviceAsync(bluetoorh_devices.device);
-                    bluetoorh_devices.device = null;
+                    await bluetooth_devices._adapter.DisconnectDeviceAsync(bluetooth_devices.device);
+                    bluetooth_devices.device = null;
                 }
                 btnRefresh_Clicked(null, null);
             }
@@ -128,7 +128,7 @@ public partial class MainPage : ContentPage
 			grid_ai.IsVisible = true;
 			btnCancel.IsVisible = false;
 			aiWait.IsRunning = true;
-			await bluetoorh_devices._adapter.StartScanningForDevicesAsync();
+			await bluetooth_devices._adapter.StartScanningForDevicesAsync();
 		}
         catch (Exception ex)
         {
@@ -149,7 +149,7 @@ public partial class MainPage : ContentPage
 			aiWait.IsRunning = true;
 			// Runs on a worker thread because the connect steps block with Wait; the index refers
 			// to btList as it stands now.
-			Task.Run(() => bluetoorhConnect(e.SelectedItemIndex));
+			Task.Run(() => bluetoothConnect(e.SelectedItemIndex));
         }
 		catch (Exception ex)
 		{
@@ -168,7 +168,7 @@ public partial class MainPage : ContentPage
             AuthInput = true;
             // Cleared before the dialog opens so an earlier success cannot carry over into this
             // attempt.
-            bluetoorh_devices.Auth = false;
+            bluetooth_devices.Auth = false;
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 Navigation.PushModalAsync(inputDialog);
@@ -181,8 +181,8 @@ public partial class MainPage : ContentPage
             //error 
             try
             {
-				if(bluetoorh_devices.device.State == DeviceState.Connected || bluetoorh_devices.device.State == DeviceState.Connecting)
-                    await bluetoorh_devices._adapter.DisconnectDeviceAsync(bluetoorh_devices.device);
+				if(bluetooth_devices.device.State == DeviceState.Connected || bluetooth_devices.device.State == DeviceState.Connecting)
+                    await bluetooth_devices._adapter.DisconnectDeviceAsync(bluetooth_devices.device);
             }
             catch { }
 
@@ -207,28 +207,28 @@ public partial class MainPage : ContentPage
             });
         }
     }
-	private void bluetoorhConnect(int idx)
+	private void bluetoothConnect(int idx)
 	{
 		try
 		{
-			bluetoorh_devices.device = btList[idx].Device;
+			bluetooth_devices.device = btList[idx].Device;
 
 			// A fresh source for each stage; a Cancel press only reaches the stage that is
 			// running.
 			cancellationToken = new CancellationTokenSource();
-			bluetoorh_devices.device = bluetoorh_devices._adapter.ConnectToKnownDeviceAsync(bluetoorh_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationToken.Token).Result;
+			bluetooth_devices.device = bluetooth_devices._adapter.ConnectToKnownDeviceAsync(bluetooth_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationToken.Token).Result;
 			// The connect call can return without a connection, so the state of the device it
 			// returns is checked after it.
-			if (bluetoorh_devices.device.State == DeviceState.Disconnected) throw new Exception(Lang.AppResource.ConnectErr);
+			if (bluetooth_devices.device.State == DeviceState.Disconnected) throw new Exception(Lang.AppResource.ConnectErr);
 
 			cancellationToken.Token.ThrowIfCancellationRequested();
 
 			cancellationToken = new CancellationTokenSource();
 			//get service
-			var task_service = bluetoorh_devices.device.GetServiceAsync(Guid.Parse(bluetoorh_devices.guid_service), cancellationToken.Token);
+			var task_service = bluetooth_devices.device.GetServiceAsync(Guid.Parse(bluetooth_devices.guid_service), cancellationToken.Token);
 			task_service.Wait();
 			
-            bluetoorh_devices.service = task_service.Result;
+            bluetooth_devices.service = task_service.Result;
 		    cancellationToken.Token.ThrowIfCancellationRequested();
 
 			//get characteristic 
@@ -236,8 +236,8 @@ public partial class MainPage : ContentPage
 			{
 				// Neither characteristic lookup takes a token, so Cancel does not interrupt this
 				// stage.
-				bluetoorh_devices.BTreader = bluetoorh_devices.service.GetCharacteristicAsync(Guid.Parse(bluetoorh_devices.guid_reader)).Result;
-                bluetoorh_devices.BTwriter = bluetoorh_devices.service.GetCharacteristicAsync(Guid.Parse(bluetoorh_devices.guid_writer)).Result;
+				bluetooth_devices.BTreader = bluetooth_devices.service.GetCharacteristicAsync(Guid.Parse(bluetooth_devices.guid_reader)).Result;
+                bluetooth_devices.BTwriter = bluetooth_devices.service.GetCharacteristicAsync(Guid.Parse(bluetooth_devices.guid_writer)).Result;
             }).Wait();
 
             Exception ex = null;

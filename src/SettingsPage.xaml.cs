@@ -16,7 +16,7 @@ public partial class SettingsPage : ContentPage
         try
         {
             InitializeComponent();
-            Title = bluetoorh_devices.device.Name;
+            Title = bluetooth_devices.device.Name;
         }
         catch (Exception ex) { DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }
     }
@@ -36,7 +36,7 @@ public partial class SettingsPage : ContentPage
     /// </summary>
     private async Task LoadSettings()
     {
-        var dict = await bluetoorh_devices.Query(new Dictionary<string, object> { { bd_const.KEY_METHOD, bd_const.MT_GET } });
+        var dict = await bluetooth_devices.Query(new Dictionary<string, object> { { bd_const.KEY_METHOD, bd_const.MT_GET } });
         if (!IsOk(dict)) throw new Exception(Lang.AppResource.QueryErr);
         rows.Clear();
         vsSettings.Children.Clear();
@@ -62,7 +62,7 @@ public partial class SettingsPage : ContentPage
                 // A string stays a string; any other value is read back from its JSON text.
                 dict[key] = row.value.ValueKind == JsonValueKind.String ? row.entry.Text : JsonSerializer.Deserialize<JsonElement>(row.entry.Text);
             }
-            var res = await bluetoorh_devices.Query(dict);
+            var res = await bluetooth_devices.Query(dict);
             if (!IsOk(res)) throw new Exception(Lang.AppResource.QueryErr);
             await LoadSettings();
         }
@@ -73,7 +73,7 @@ public partial class SettingsPage : ContentPage
     {
         try
         {
-            bluetoorh_devices.CamIP = "http://" + ShowText(rows[bd_const.KEY_IP].value);
+            bluetooth_devices.CamIP = "http://" + ShowText(rows[bd_const.KEY_IP].value);
             await Navigation.PushModalAsync(new ImagePage());
         }
         catch (Exception ex) { await DisplayAlert(Lang.AppResource.Error, ex.Message, "OK"); }

@@ -50,7 +50,7 @@ public class AppTests
     }
 
     static JsonElement CameraHolds(string key) =>
-        (JsonElement)Task.Run(() => bluetoorh_devices.Query(new() { { bd_const.KEY_METHOD, bd_const.MT_GET } })).Result![key];
+        (JsonElement)Task.Run(() => bluetooth_devices.Query(new() { { bd_const.KEY_METHOD, bd_const.MT_GET } })).Result![key];
 
     [Fact]
     public void ScanListsEachCameraAndRefreshScansAgain()
@@ -99,7 +99,7 @@ public class AppTests
         phone.Pick(1);
         Assert.True(WaitFor(() => phone.TopPage is InputDialogPage), Screen);
         Assert.Equal("EMCam-Entrance", phone.TopPage.Title);
-        Assert.Equal(DeviceState.Connected, bluetoorh_devices.device!.State);
+        Assert.Equal(DeviceState.Connected, bluetooth_devices.device!.State);
     }
 
     [Fact]
@@ -136,7 +136,7 @@ public class AppTests
         Assert.Equal("8", CameraHolds(bd_const.KEY_CAM_SZ).GetRawText());
         Assert.Equal("home", CameraHolds(bd_const.KEY_WI_SSID).GetString());
 
-        var camera = bluetoorh_devices.device!;
+        var camera = bluetooth_devices.device!;
         phone.Tap(Lang.Back);
         Assert.True(WaitFor(Listed), Screen);
         Assert.Equal(DeviceState.Disconnected, camera.State);

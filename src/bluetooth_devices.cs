@@ -5,7 +5,7 @@ using System.Text.Json;
 
 namespace DalriRio
 {
-    internal static class bluetoorh_devices
+    internal static class bluetooth_devices
     {
         internal static IBluetoothLE? _BluetoothLe;
         internal static IAdapter? _adapter;
