@@ -19,7 +19,7 @@ public partial class MainPage : ContentPage
 	/// from that dialog and not as a fresh visit.
 	/// </summary>
 	private bool AuthInput = false; //wait input from inputDialog
-	private CancellationTokenSource cancellationToken;
+	private CancellationTokenSource cancellationTokenSource;
 	public MainPage()
 	{
 		try
@@ -33,7 +33,7 @@ public partial class MainPage : ContentPage
 			// is what reveals the list.
 			bluetooth_devices._adapter.ScanTimeout = 5000;
 
-			bluetooth_devices._adapter.DeviceDiscovered += BLE_DeviceDiscoverd;
+			bluetooth_devices._adapter.DeviceDiscovered += BLE_DeviceDiscovered;
 			bluetooth_devices._adapter.ScanTimeoutElapsed += BLE_ScanTimeoutElapsed;
 		}
 		catch (Exception ex)
@@ -85,7 +85,7 @@ public partial class MainPage : ContentPage
         }
     }
 
-	private void BLE_DeviceDiscoverd(object sender, DeviceEventArgs e)
+	private void BLE_DeviceDiscovered(object sender, DeviceEventArgs e)
 	{
 
 		try
@@ -96,7 +96,7 @@ public partial class MainPage : ContentPage
 		}
 		catch (Exception ex)
 		{
-			Console.WriteLine("DeviceDiscoverd = " + ex.Message);
+			Console.WriteLine("DeviceDiscovered = " + ex.Message);
 		}
 	}
 	private void BLE_ScanTimeoutElapsed(object sender, EventArgs e)
@@ -190,7 +190,7 @@ public partial class MainPage : ContentPage
             {
                 // A cancellation shows its message with an empty title; any other failure is
                 // titled as an error.
-                string title = (ex.Message == Lang.AppResource.Cansel) ? "" : Lang.AppResource.Error;
+                string title = (ex.Message == Lang.AppResource.Cancel) ? "" : Lang.AppResource.Error;
                 DisplayAlert(title, ex.Message, "OK");
             });
         }
@@ -215,21 +215,21 @@ public partial class MainPage : ContentPage
 
 			// A fresh source for each stage; a Cancel press only reaches the stage that is
 			// running.
-			cancellationToken = new CancellationTokenSource();
-			bluetooth_devices.device = bluetooth_devices._adapter.ConnectToKnownDeviceAsync(bluetooth_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationToken.Token).Result;
+			cancellationTokenSource = new CancellationTokenSource();
+			bluetooth_devices.device = bluetooth_devices._adapter.ConnectToKnownDeviceAsync(bluetooth_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationTokenSource.Token).Result;
 			// The connect call can return without a connection, so the state of the device it
 			// returns is checked after it.
 			if (bluetooth_devices.device.State == DeviceState.Disconnected) throw new Exception(Lang.AppResource.ConnectErr);
 
-			cancellationToken.Token.ThrowIfCancellationRequested();
+			cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
-			cancellationToken = new CancellationTokenSource();
+			cancellationTokenSource = new CancellationTokenSource();
 			//get service
-			var task_service = bluetooth_devices.device.GetServiceAsync(Guid.Parse(bluetooth_devices.guid_service), cancellationToken.Token);
+			var task_service = bluetooth_devices.device.GetServiceAsync(Guid.Parse(bluetooth_devices.guid_service), cancellationTokenSource.Token);
 			task_service.Wait();
 			
             bluetooth_devices.service = task_service.Result;
-		    cancellationToken.Token.ThrowIfCancellationRequested();
+		    cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
 			//get characteristic 
 			Task.Run(() =>
@@ -246,8 +246,8 @@ public partial class MainPage : ContentPage
         catch (Exception ex)
         {
             // Cancellation surfaces as some other exception from Wait, so it is turned into the
-            // Cansel message that ConnectCallback recognises.
-            if (cancellationToken != null && cancellationToken.IsCancellationRequested) ex = new Exception(Lang.AppResource.Cansel);
+            // Cancel message that ConnectCallback recognises.
+            if (cancellationTokenSource != null && cancellationTokenSource.IsCancellationRequested) ex = new Exception(Lang.AppResource.Cancel);
 			ConnectCallback(ex);
         }
     }
@@ -258,7 +258,7 @@ public partial class MainPage : ContentPage
         try
         {
             // Null until the first connect attempt, and a press then does nothing.
-            if (cancellationToken != null) cancellationToken.Cancel();
+            if (cancellationTokenSource != null) cancellationTokenSource.Cancel();
 		}
         catch (Exception ex)
         {

@@ -35,7 +35,7 @@ public class AppTests
     /// <summary>Back to the scanned list, from wherever the last test left the app.</summary>
     static void Home()
     {
-        while (phone.Answer() || phone.Tap(Lang.Back) || phone.TopPage is InputDialogPage && phone.Tap(Lang.Cansel)) { }
+        while (phone.Answer() || phone.Tap(Lang.Back) || phone.TopPage is InputDialogPage && phone.Tap(Lang.Cancel)) { }
         Assert.True(WaitFor(Listed, 15), Screen);
     }
 
@@ -91,9 +91,9 @@ public class AppTests
 
         phone.Pick(2);
         phone.RunFor(0.5);
-        Assert.True(phone.Tap(Lang.Cansel));
+        Assert.True(phone.Tap(Lang.Cancel));
         Assert.True(WaitFor(() => phone.Alert != null), Screen);
-        Assert.Equal(("", Lang.Cansel), (phone.Alert!.Title, phone.Alert.Message));
+        Assert.Equal(("", Lang.Cancel), (phone.Alert!.Title, phone.Alert.Message));
         phone.Answer();
 
         phone.Pick(1);
@@ -118,7 +118,7 @@ public class AppTests
         Home();
         phone.Pick(1);
         Assert.True(WaitFor(() => phone.TopPage is InputDialogPage), Screen);
-        phone.Tap(Lang.Cansel);
+        phone.Tap(Lang.Cancel);
         Assert.True(WaitFor(Listed), Screen);
     }
 
