@@ -216,7 +216,7 @@ public partial class MainPage : ContentPage
 			// A fresh source for each stage; a Cancel press only reaches the stage that is
 			// running.
 			cancellationTokenSource = new CancellationTokenSource();
-			bluetooth_devices.device = bluetooth_devices._adapter.ConnectToKnownDeviceAsync(bluetooth_devices.device.Id, default(Plugin.BLE.Abstractions.ConnectParameters), cancellationTokenSource.Token).Result;
+			bluetooth_devices.device = bluetooth_devices._adapter.ConnectToKnownDeviceAsync(bluetooth_devices.device.Id, default(ConnectParameters), cancellationTokenSource.Token).Result;
 			// The connect call can return without a connection, so the state of the device it
 			// returns is checked after it.
 			if (bluetooth_devices.device.State == DeviceState.Disconnected) throw new Exception(Lang.AppResource.ConnectErr);
@@ -225,10 +225,7 @@ public partial class MainPage : ContentPage
 
 			cancellationTokenSource = new CancellationTokenSource();
 			//get service
-			var task_service = bluetooth_devices.device.GetServiceAsync(Guid.Parse(bluetooth_devices.guid_service), cancellationTokenSource.Token);
-			task_service.Wait();
-			
-            bluetooth_devices.service = task_service.Result;
+            bluetooth_devices.service = bluetooth_devices.device.GetServiceAsync(Guid.Parse(bluetooth_devices.guid_service), cancellationTokenSource.Token).Result;
 		    cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
 			//get characteristic 
@@ -240,8 +237,7 @@ public partial class MainPage : ContentPage
                 bluetooth_devices.BTwriter = bluetooth_devices.service.GetCharacteristicAsync(Guid.Parse(bluetooth_devices.guid_writer)).Result;
             }).Wait();
 
-            Exception ex = null;
-            ConnectCallback(ex);
+            ConnectCallback();
         }
         catch (Exception ex)
         {

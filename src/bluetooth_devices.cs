@@ -41,12 +41,10 @@ namespace DalriRio
             // Gives the camera wait_time milliseconds to prepare its reply before reading,
             // without blocking the calling thread.
             await Task.Delay(wait_time);
-            byte[]? bytes = null;
             var res = await BTreader.ReadAsync();
-            bytes = res.Item1;
-            if (res.Item2 == 0)
+            if (res.resultCode == 0)
             {
-                string v = enc.GetString(bytes);
+                string v = enc.GetString(res.data);
                 result = JsonSerializer.Deserialize<Dictionary<string, object>>(v);
             }
             return result;
