@@ -46,7 +46,7 @@ public class AppTests
         Assert.True(WaitFor(() => phone.TopPage is InputDialogPage), Screen);
         phone.Type(1, pin);
         phone.Tap("OK");
-        Assert.True(WaitFor(() => phone.TopPage is SettingsPage && Screen.Contains("cam_sz") || phone.Alert != null), Screen);
+        Assert.True(WaitFor(() => phone.TopPage is SettingsPage && Screen.Contains(bd_const.KEY_CAM_SZ) || phone.Alert != null), Screen);
     }
 
     static JsonElement CameraHolds(string key) =>
@@ -126,7 +126,7 @@ public class AppTests
     public void SavedSettingsAreWhatTheCameraHoldsAfterwards()
     {
         OpenSettings();
-        Assert.Contains("cam_sz\n<7: ", Screen);
+        Assert.Contains($"{bd_const.KEY_CAM_SZ}\n<7: ", Screen);
         phone.Type(5, "home");
         phone.Type(7, "8");
         Assert.True(phone.Tap(Lang.Save));
